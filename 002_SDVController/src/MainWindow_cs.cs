@@ -375,7 +375,7 @@ namespace SDVController
             }
             catch (Exception)
             {
-                System.Windows.MessageBox.Show((string)GetResource("error_sdvVariableNotSet"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                System.Windows.MessageBox.Show((string)GetResource("error_SdvVariableNotSet"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 System.Windows.Application.Current.Shutdown();
                 Environment.Exit(-1);
             }

@@ -5,7 +5,6 @@
 using System.Windows;
 
 using System.Windows.Controls;
-using Microsoft.SDV;
 
 
 namespace SDVController
@@ -51,5 +50,17 @@ namespace SDVController
         public static int PROGRESS_BAR_MIN = 0;
 
         public static int BALLOON_TIMEOUT = 3000;
+
+        /// <summary>
+        /// EXIT CODES OF THE CONTROLLER
+        /// </summary>
+        public static int ERROR_CODE = -1;
+        public static int SUCCESS_CODE = 0;
+
+        /// <summary>
+        /// WHETHER THE DRIVER TYPE IS SUPPORTED
+        /// </summary>
+        public static bool SUPPORTED = true;
+        public static bool NOT_SUPPORTED = false;
     };
 }
