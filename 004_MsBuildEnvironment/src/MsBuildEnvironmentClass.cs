@@ -35,13 +35,9 @@ namespace MsBuildEnvironment
                     }
                     foreach (ProjectItemDefinitionElement definition in group.ItemDefinitions)
                     {
-                        if (!definition.ItemType.Equals("Link", StringComparison.InvariantCultureIgnoreCase))
-                        {
-                            continue;
-                        }
                         foreach (ProjectMetadataElement metadata in definition.Metadata)
                         {
-                            if (!metadata.Name.Equals("AdditionalDependencies", StringComparison.InvariantCultureIgnoreCase))
+                            if (!definition.ItemType.Equals("Link", StringComparison.InvariantCultureIgnoreCase) || !metadata.Name.Equals("AdditionalDependencies", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 continue;
                             }
