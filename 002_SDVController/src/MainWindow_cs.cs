@@ -2290,7 +2290,7 @@ namespace SDVController
                 }
 
                 psi.WorkingDirectory = driverBaseDir;
-                // The link target is the row's DefectPath, e.g. "rule1\bug1\", resolved under
+                // The link target is the row's bugPath, e.g. "rule1\bug1\", resolved under
                 // sdv\check in the project folder.
                 psi.Arguments = @"sdv\check\" + e.Uri.ToString();
                 psi.UseShellExecute = false;
