@@ -20,6 +20,10 @@ namespace SDVController.Tests
             RuleResult notApplicable = new RuleResult("rule2", "NOTAPPLICABLE", false, String.Empty, false);
             Assert.Equal("N/A", notApplicable.result);
 
+            RuleResult timedOut = new RuleResult("rule4", " TIMEOUT ", false, String.Empty, false);
+            Assert.Equal("TIMEOUT", timedOut.result);
+            Assert.False(timedOut.completed);
+
             RuleResult defect = new RuleResult("rule3", "COMPLETED", true, "rule3\\bug1\\", false);
             Assert.Equal("View Defect", defect.action);
             Assert.Equal(String.Empty, defect.result);

@@ -292,6 +292,7 @@ namespace SDVController
                     case MessageBoxResult.OK:
                         break;
                     default:
+                        e.Cancel = true;
                         return;
                 }
                 quitWindow(null, null);
@@ -1055,7 +1056,7 @@ namespace SDVController
                 String configurationType = proj.GetPropertyValue("ConfigurationType");
                 // Libraries, DLLs and utility projects cannot be checked, so they end the program
                 // with the error code before any type detection.
-                if (configurationType.Equals("StaticLibrary") || configurationType.Equals("DynLink"))
+                if (configurationType.Equals("StaticLibrary") || configurationType.Equals("DynamicLibrary"))
                 {
                     MessageBox.Show((string)GetResource("error_driverTypeLib"), (string)GetResource("caption_sdv"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     Application.Current.Shutdown();
@@ -1309,9 +1310,12 @@ namespace SDVController
         private void startScheduledSDV(object info)
         {
             DateTime scheduledTime = (DateTime)info;
-            // The delay is converted to Int32 milliseconds, so a schedule must lie within about
-            // 24.8 days of now.
-            Thread.Sleep(Math.Max(Convert.ToInt32((scheduledTime - DateTime.Now).TotalMilliseconds), 0));
+            // Thread.Sleep takes at most Int32.MaxValue milliseconds (about 24.8 days), so a later
+            // schedule is waited for in several sleeps.
+            while (scheduledTime > DateTime.Now)
+            {
+                Thread.Sleep(Math.Max(Convert.ToInt32(Math.Min((scheduledTime - DateTime.Now).TotalMilliseconds, Int32.MaxValue)), 0));
+            }
             executeSDV();
         }
 
@@ -1354,8 +1358,9 @@ namespace SDVController
                 try
                 {
                     p.Start();
-                    // Standard output is read to the end before WaitForExit so the child cannot
-                    // stall on a full output pipe.
+                    // Standard error is drained and standard output read to the end before
+                    // WaitForExit so the child cannot stall on a full pipe.
+                    p.BeginErrorReadLine();
                     String output = p.StandardOutput.ReadToEnd();
                     p.WaitForExit();
                     File.Delete(dir + "\\runsdvui.cmd");
@@ -1748,23 +1753,27 @@ namespace SDVController
                     ruleResults.Sort(new Comparison<RuleResult>(RuleResult.compareResult));
                 }
 
+                // The lambdas run later on the UI thread, outside the lock, so they read copies
+                // of the shared lists taken here.
+                RuleResult[] ruleRows = ruleResults.ToArray();
+                RuleResult[] preconditionRows = preconditionResults.ToArray();
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new _setButtons(() =>
                 {
                     ic1.Items.Clear();
                     // The sorted lists are added to the list views in reverse order, so the last
                     // element after sorting is shown first.
-                    for (int i = ruleResults.Count - 1; i >= 0; i--)
+                    for (int i = ruleRows.Length - 1; i >= 0; i--)
                     {
-                        ic1.Items.Add(ruleResults.ElementAt(i));
+                        ic1.Items.Add(ruleRows.ElementAt(i));
                     }
                 }));
 
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new _setButtons(() =>
                 {
                     ic2.Items.Clear();
-                    for (int i = preconditionResults.Count - 1; i >= 0; i--)
+                    for (int i = preconditionRows.Length - 1; i >= 0; i--)
                     {
-                        ic2.Items.Add(preconditionResults.ElementAt(i));
+                        ic2.Items.Add(preconditionRows.ElementAt(i));
                     }
 
                     if (errorCount > 0)
@@ -2462,6 +2471,9 @@ namespace SDVController
                 try
                 {
                     p.Start();
+                    // Both redirected pipes are drained so the child cannot stall on a full one.
+                    p.BeginOutputReadLine();
+                    p.BeginErrorReadLine();
                     p.WaitForExit();
                     File.Delete(dir + "\\runsdvui.cmd");
                 }
@@ -2515,6 +2527,7 @@ namespace SDVController
                     try
                     {
                         p.Start();
+                        p.BeginErrorReadLine();
                         String output = p.StandardOutput.ReadToEnd();
                         p.WaitForExit();
 

@@ -1,7 +1,7 @@
 /*
- * Holds one rule's verification outcome for display in the results list. The constructor maps the
- * raw status to a localized result. A defect flag turns the row into a visible link row with an
- * action text. compareResult orders rows for sorting.
+ * Holds one rule's verification outcome for display in the results list. The constructor maps a
+ * known raw status to a localized result and shows any other as it is. A defect flag turns the row
+ * into a visible link row with an action text. compareResult orders rows for sorting.
  */
 using System;
 using System.Windows;
@@ -21,7 +21,7 @@ namespace SDVController
             this.name = n.Trim();
             this.isPrecondition = isPrecondition;
             // Matching uses the trimmed status and is case-sensitive. COMPLETED and NOTAPPLICABLE
-            // set completed to true. Any other status still shows the completed text but leaves
+            // set completed to true. Any other status shows the trimmed status itself and leaves
             // completed false.
             switch( r.Trim() )
             {
@@ -34,7 +34,7 @@ namespace SDVController
                     this.completed = true;
                     break;
                 default:
-                    this.result = Resources.completed;
+                    this.result = r.Trim();
                     break;
             }
             // A defect overrides the status text: result is cleared and visible is set. The action
