@@ -1764,7 +1764,7 @@ namespace SDVController
                     // element after sorting is shown first.
                     for (int i = ruleRows.Length - 1; i >= 0; i--)
                     {
-                        ic1.Items.Add(ruleRows.ElementAt(i));
+                        ic1.Items.Add(ruleRows[i]);
                     }
                 }));
 
@@ -1773,7 +1773,7 @@ namespace SDVController
                     ic2.Items.Clear();
                     for (int i = preconditionRows.Length - 1; i >= 0; i--)
                     {
-                        ic2.Items.Add(preconditionRows.ElementAt(i));
+                        ic2.Items.Add(preconditionRows[i]);
                     }
 
                     if (errorCount > 0)
