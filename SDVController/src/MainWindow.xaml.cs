@@ -594,7 +594,7 @@ namespace SDVController
         {
             try
             {
-                Boolean flag = false;
+                Boolean configurationFound = false;
                 var proj = new ProjectInstance(driverBaseDir + "\\" + driverProjectName);
                 var xmlProj = ProjectRootElement.Open(driverBaseDir + "\\" + driverProjectName);
                 foreach (ProjectItemInstance item in proj.GetItems("ProjectConfiguration"))
@@ -606,7 +606,7 @@ namespace SDVController
                         // spacing or wording in the condition is not recognized.
                         if (pb.Condition.Equals("'$(Configuration)|$(Platform)'=='" + c + "|" + p + "'", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            flag = true;
+                            configurationFound = true;
                             foreach (ProjectPropertyElement pp in pb.Properties)
                             {
                                 // A configuration that links debug libraries is rejected, and the
@@ -630,7 +630,7 @@ namespace SDVController
                     Environment.Exit(-1);
                 }
 
-                if (!flag)
+                if (!configurationFound)
                 {
                     System.Windows.MessageBox.Show((string)GetResource("error_configurationPlatform"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     System.Windows.Application.Current.Shutdown();
