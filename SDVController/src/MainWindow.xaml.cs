@@ -318,7 +318,7 @@ namespace SDVController
             System.Windows.Application.Current.Shutdown();
             // Exit ends the process even if worker or scheduled threads are still running after
             // Shutdown.
-            Environment.Exit(-1);
+            Environment.Exit(Constants.ERROR_CODE);
         }
         protected void stopVerification(object sender, EventArgs e)
         {
@@ -363,7 +363,7 @@ namespace SDVController
                     {
                         System.Windows.MessageBox.Show((string)GetResource("error_SdvVariableNotSet"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                         System.Windows.Application.Current.Shutdown();
-                        Environment.Exit(-1);
+                        Environment.Exit(Constants.ERROR_CODE);
                     }
                 }
 
@@ -376,7 +376,7 @@ namespace SDVController
             {
                 System.Windows.MessageBox.Show((string)GetResource("error_SdvVariableNotSet"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 System.Windows.Application.Current.Shutdown();
-                Environment.Exit(-1);
+                Environment.Exit(Constants.ERROR_CODE);
             }
 
             // Shell folders are tried in this order: 11.0 native, 11.0 Wow6432Node, 10.0 native,
@@ -399,7 +399,7 @@ namespace SDVController
             {
                 System.Windows.MessageBox.Show((string)GetResource("error_vsNotFound"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 System.Windows.Application.Current.Shutdown();
-                Environment.Exit(-1);
+                Environment.Exit(Constants.ERROR_CODE);
             }
         }
 
@@ -441,14 +441,14 @@ namespace SDVController
                 {
                     System.Windows.MessageBox.Show((string)GetResource("error_incorrectArguments"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     System.Windows.Application.Current.Shutdown();
-                    Environment.Exit(-1);
+                    Environment.Exit(Constants.ERROR_CODE);
                 }
             }
             catch (Exception)
             {
                 System.Windows.MessageBox.Show((string)GetResource("error_incorrectArguments"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 System.Windows.Application.Current.Shutdown();
-                Environment.Exit(-1);
+                Environment.Exit(Constants.ERROR_CODE);
             }
         }
 
@@ -474,7 +474,7 @@ namespace SDVController
             {
                 System.Windows.MessageBox.Show((string)GetResource("error_SdvVariableNotSet"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 System.Windows.Application.Current.Shutdown();
-                Environment.Exit(-1);
+                Environment.Exit(Constants.ERROR_CODE);
                 return;
             }
 
@@ -615,7 +615,7 @@ namespace SDVController
                                 {
                                     System.Windows.MessageBox.Show((string)GetResource("error_invalidConfiguration"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                                     System.Windows.Application.Current.Shutdown();
-                                    Environment.Exit(-1);
+                                    Environment.Exit(Constants.ERROR_CODE);
                                 }
                             }
                         }
@@ -627,21 +627,21 @@ namespace SDVController
                 {
                     System.Windows.MessageBox.Show((string)GetResource("error_invalidPlatform"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     System.Windows.Application.Current.Shutdown();
-                    Environment.Exit(-1);
+                    Environment.Exit(Constants.ERROR_CODE);
                 }
 
                 if (!configurationFound)
                 {
                     System.Windows.MessageBox.Show((string)GetResource("error_configurationPlatform"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     System.Windows.Application.Current.Shutdown();
-                    Environment.Exit(-1);
+                    Environment.Exit(Constants.ERROR_CODE);
                 }
             }
             catch (Exception)
             {
                 System.Windows.MessageBox.Show((string)GetResource("error_configurationPlatform"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 System.Windows.Application.Current.Shutdown();
-                Environment.Exit(-1);
+                Environment.Exit(Constants.ERROR_CODE);
             }
         }
 
@@ -652,14 +652,14 @@ namespace SDVController
             {
                 System.Windows.MessageBox.Show((string)GetResource("error_incorrectArgumentCount"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 System.Windows.Application.Current.Shutdown();
-                Environment.Exit(-1);
+                Environment.Exit(Constants.ERROR_CODE);
             }
 
             if (!singleSdvController())
             {
                 System.Windows.MessageBox.Show((string)GetResource("error_singleInstance"), (string)GetResource("caption_sdv"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 System.Windows.Application.Current.Shutdown();
-                Environment.Exit(-1);
+                Environment.Exit(Constants.ERROR_CODE);
             }
 
             InitializeComponent();
@@ -855,7 +855,7 @@ namespace SDVController
             {
                 MessageBox.Show((string)GetResource("error_ruleSet"), (string)GetResource("caption_sdv"), MessageBoxButton.OK, MessageBoxImage.Error);
                 Application.Current.Shutdown();
-                Environment.Exit(-1);
+                Environment.Exit(Constants.ERROR_CODE);
             }
         }
 
@@ -1003,7 +1003,7 @@ namespace SDVController
             catch (Exception)
             {
                 MessageBox.Show((string)GetResource("error_ruleListNotFound"), (string)GetResource("caption_sdv"), MessageBoxButton.OK, MessageBoxImage.Error);
-                Environment.Exit(-1);
+                Environment.Exit(Constants.ERROR_CODE);
             }
         }
         #endregion
@@ -1435,7 +1435,7 @@ namespace SDVController
             {
                 MessageBox.Show((string)SDVController.Resources.ResourceManager.GetObject("error_sdvGeneral"), (string)SDVController.Resources.ResourceManager.GetObject("caption_sdv"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 System.Windows.Application.Current.Shutdown();
-                Environment.Exit(-1);
+                Environment.Exit(Constants.ERROR_CODE);
             }
 
             psi = new ProcessStartInfo("cmd.exe");
@@ -1783,7 +1783,7 @@ namespace SDVController
 
                 // The progress bar is fed raw counts and setProgressBar turns them into a
                 // percentage; for example, 30 rules plus 10 properties with 10 finished shows 25.
-                setProgressBar(0, rulesToCheckCount + propertiesToCheckCount, rulesCheckedCount + propertiesCheckedCount, ruleProgressBar);
+                setProgressBar(Constants.PROGRESS_BAR_MIN, rulesToCheckCount + propertiesToCheckCount, rulesCheckedCount + propertiesCheckedCount, ruleProgressBar);
                 setTextBlock((string)GetResource("entryPoints") + entryPointCount, entryPointsFound);
 
                 // The run counts as complete once the finished rules equal this run's rules plus
@@ -2450,7 +2450,7 @@ namespace SDVController
                 {
                     MessageBox.Show((string)SDVController.Resources.ResourceManager.GetObject("error_sdvGeneral") + ex.ToString(), (string)SDVController.Resources.ResourceManager.GetObject("caption_sdv"), MessageBoxButton.OK, MessageBoxImage.Hand);
                     System.Windows.Application.Current.Shutdown();
-                    Environment.Exit(-1);
+                    Environment.Exit(Constants.ERROR_CODE);
                 }
 
                 ProcessStartInfo psi = new ProcessStartInfo("cmd.exe");
