@@ -1757,21 +1757,21 @@ namespace SDVController
                 RuleResult[] preconditionRows = preconditionResults.ToArray();
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new _setButtons(() =>
                 {
-                    ic1.Items.Clear();
+                    ruleResultsList.Items.Clear();
                     // The sorted lists are added to the list views in reverse order, so the last
                     // element after sorting is shown first.
                     for (int i = ruleRows.Length - 1; i >= 0; i--)
                     {
-                        ic1.Items.Add(ruleRows[i]);
+                        ruleResultsList.Items.Add(ruleRows[i]);
                     }
                 }));
 
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new _setButtons(() =>
                 {
-                    ic2.Items.Clear();
+                    preconditionResultsList.Items.Clear();
                     for (int i = preconditionRows.Length - 1; i >= 0; i--)
                     {
-                        ic2.Items.Add(preconditionRows[i]);
+                        preconditionResultsList.Items.Add(preconditionRows[i]);
                     }
 
                     if (errorCount > 0)
@@ -2206,8 +2206,8 @@ namespace SDVController
             this.setTextBlock((string)GetResource("testsRun"), this.testsRun);
             this.setTextBlock(String.Empty, this.sdvStatus);
             this.setProgressBar(Constants.PROGRESS_BAR_MIN, Constants.PROGRESS_BAR_MAX, 0, this.ruleProgressBar);
-            this.ic1.Items.Clear();
-            this.ic2.Items.Clear();
+            this.ruleResultsList.Items.Clear();
+            this.preconditionResultsList.Items.Clear();
             ruleResults.Clear();
 
             preconditionResults.Clear();
@@ -2619,11 +2619,11 @@ namespace SDVController
 
                 for (int i = ruleResults.Count - 1; i >= 0; i--)
                 {
-                    ic1.Items.Add(ruleResults.ElementAt(i));
+                    ruleResultsList.Items.Add(ruleResults.ElementAt(i));
                 }
                 for (int i = preconditionResults.Count - 1; i >= 0; i--)
                 {
-                    ic2.Items.Add(preconditionResults.ElementAt(i));
+                    preconditionResultsList.Items.Add(preconditionResults.ElementAt(i));
                 }
 
                 if (errorCount > 0)
